@@ -1,0 +1,10 @@
+namespace ImageResolver.Domain;
+
+public enum ImageOrigin
+{
+    Dockerfile,
+    DockerComposeFile,
+    Helm,
+    LocalImage,
+    Unknown
+}

@@ -1,0 +1,10 @@
+namespace ImageResolver.Domain;
+
+public class ImagePath
+{
+    public string Image { get; set; }
+    public string Path { get; set; }
+    
+    public ImageOrigin ImageOrigin { get; set; }
+
+}

@@ -1,0 +1,8 @@
+using ImageResolver.Domain.Syft;
+
+namespace ImageResolver.Domain.PackageNameExtractor;
+
+public interface IPackageInfoEnricher
+{
+    string EnrichPackage(SyftArtifact syftPackage,SyftDistro distro);
+}

@@ -1,0 +1,9 @@
+namespace ImageResolver.Domain.Registry;
+
+public enum ContainerRegistry
+{
+    Unknown,
+    DockerHub,
+    AwsEcr,
+    Microsoft
+}

@@ -1,0 +1,7 @@
+namespace ImageResolver.Domain;
+
+public class ResolutionResultType
+{
+    public string Type { get; set; }
+    public string ResolutionResultJson { get; set; }
+}

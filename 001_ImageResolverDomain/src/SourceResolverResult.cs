@@ -1,0 +1,6 @@
+namespace ImageResolver.Domain;
+
+public sealed class SourceResolverResult
+{
+    public ContainerResolutionResult ContainerResolutionResults { get; set; } = new (null, null);
+}

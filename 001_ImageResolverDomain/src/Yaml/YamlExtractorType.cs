@@ -1,0 +1,7 @@
+namespace ImageResolver.Domain.Yaml;
+
+public static class YamlExtractorType
+{
+    public const string DockerCompose = "docker-compose";
+    public const string Helm = "helm";
+}

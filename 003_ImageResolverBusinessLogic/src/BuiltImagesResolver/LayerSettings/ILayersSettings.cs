@@ -1,0 +1,5 @@
+namespace ImageResolver.BusinessLogic.BuiltImagesResolver.LayerSettings {
+    public interface ILayersSettings { 
+        string GetLayersTarFileName(string scanId);
+    }
+}

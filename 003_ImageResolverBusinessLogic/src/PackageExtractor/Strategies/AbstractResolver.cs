@@ -1,0 +1,68 @@
+using ImageResolver.Domain;
+using Peldera.Logging.Abstractions.Interfaces;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using ImageResolver.BusinessLogic.FileSystem.FileSystem;
+
+namespace ImageResolver.BusinessLogic.PackageExtractor.Strategies;
+
+public abstract class AbstractResolver : ILayerPackageResolver
+{
+    private readonly IFileSystem _fileSystem;
+    private readonly IExtendedLogger _logger;
+
+    protected abstract Regex PackageRegex { get; }
+    protected abstract Regex VersionRegex { get; }
+    protected abstract string StatusFile { get; }
+    protected abstract string Type { get; }
+
+    protected AbstractResolver(IFileSystem fileSystem, IExtendedLogger logger)
+    {
+        _fileSystem = fileSystem;
+        _logger = logger;
+    }
+
+    public override string ToString()
+    {
+        return GetType().Name ?? "";
+    }
+
+    public IList<SystemPackageDto> ResolvePackages(string extractedLayerPath)
+    {
+        var statusFileContent = GetStatusFileContent(extractedLayerPath);
+
+        if (!string.IsNullOrEmpty(statusFileContent))
+        {
+            return ParseStatusFile(statusFileContent);
+        }
+
+        return new List<SystemPackageDto>();
+    }
+
+    private List<SystemPackageDto> ParseStatusFile(string statusFileContent)
+    {
+        var result = new List<SystemPackageDto>();
+        
+        var packageMatches = PackageRegex.Matches(statusFileContent);
+        var versionMatches = VersionRegex.Matches(statusFileContent);
+
+        for (var i = 0; i < packageMatches.Count; i++)
+        {
+            var name = packageMatches[i].Groups[1].Value.Trim();
+            var version = versionMatches[i].Groups[1].Value.Trim();
+            
+            var apk = new SystemPackageDto(name, version, Type);
+            _logger.Debug($"Found package {apk}");
+            
+            result.Add(apk);
+        }
+
+        return result;
+    }
+
+    private string GetStatusFileContent(string layerPath)
+    {
+        var statusFileContent = _fileSystem.GetFileFromTar(layerPath, StatusFile);
+        return statusFileContent;
+    }
+}

@@ -1,0 +1,19 @@
+using Autofac;
+using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+
+namespace Peldera.SourceResolver.Poetry;
+
+public sealed class PoetryRegistrarModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder
+            .RegisterAssemblyTypes(typeof(IAssemblyAnchor).Assembly)
+            .AsImplementedInterfaces()
+            .InstancePerDependency();
+
+        builder
+            .RegisterType<PoetryDependencyResolver>()
+            .Named<IDependencyResolver>("PoetryDependencyResolver");
+    }
+}
