@@ -14,7 +14,7 @@ public class FilesExtractor: IFilesExtractor
 
     private const string DockerfilesPattern =  "Dockerfile*";
     private const string DockerfilesEnvFiles =  ".env";
-    private const string ScaDockerfilesEnvFiles =  ".env_cxsca-container-build-args";
+    private const string ScaDockerfilesEnvFiles =  ".env_dormevia-container-build-args";
     private const string TemplatesFolderName =  "templates";
 
     public FilesExtractor(IHelmFileExtractor helFileExtractor, IDockerComposeFileExtractor dockerComposeFileExtractor,
