@@ -6,5 +6,6 @@ public enum ImageOrigin
     DockerComposeFile,
     Helm,
     LocalImage,
-    Unknown
+    Unknown,
+    Explicitly
 }

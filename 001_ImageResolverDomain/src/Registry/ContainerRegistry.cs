@@ -5,5 +5,8 @@ public enum ContainerRegistry
     Unknown,
     DockerHub,
     AwsEcr,
-    Microsoft
+    Microsoft,
+    AzureRegistry,
+    AcrRegistry,
+    Private
 }
