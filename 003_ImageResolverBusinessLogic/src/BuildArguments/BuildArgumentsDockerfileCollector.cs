@@ -37,7 +37,7 @@ public sealed class BuildArgumentsDockerfileCollector
             return new Dictionary<string, string>();
         }
 
-        return _fileSystem.ReadAllLinesAsync(relativePath)
+        return _fileSystem.ReadAllLinesAsync(Path.Combine(basePath, relativePath))
             .Result
             .Select(line => _argInstructionMatcher.Match(line))
             .Where(match => match.Success)
