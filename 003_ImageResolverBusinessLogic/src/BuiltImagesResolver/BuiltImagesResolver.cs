@@ -70,7 +70,7 @@ public class BuiltImagesResolver : IBuiltImagesResolver
             _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, $"save --output {layersTarFidePath} {stage.ImageName}:{stage.ImageTag}", false);
 
             var imageId = _dockerCommandExecutor
-                .ExecuteDockerCommand(cacheDir, "images --no-trunc --quiet " + stage.ImageName + ":" + stage.ImageTag, false).Output;
+                .ExecuteDockerCommand(cacheDir, "images --no-trunc --quiet " + stage.ImageName + ":" + stage.ImageTag, true).Output;
 
             stage.ImageId = imageId;
 
