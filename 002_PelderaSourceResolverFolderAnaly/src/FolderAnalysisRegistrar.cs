@@ -41,6 +41,9 @@ public sealed class FolderAnalysisRegistrar : Module
         builder.RegisterType<Sha1Collector>()
             .As<IFingerprintCollector>()
             .SingleInstance();
+        builder.RegisterType<JavascriptSha1Collector>()
+            .As<IFingerprintCollector>()
+            .SingleInstance();
         builder.RegisterType<ConfigurationFileMetadataProvider>()
             .As<IConfigurationFileMetadataProvider>()
             .InstancePerLifetimeScope();
