@@ -116,7 +116,7 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         }
         
         var lockFilesRelativePaths = GetLockFilesRelativePaths(relativeFilePaths);
-        var relativeFilePathsToStore = manifestFilesRelativePaths
+        var relativeFilePathsToStore = GetManifestsFilesRelativePaths(relativeFilePaths)
             .Concat(nugetConfigFilesRelativePaths)
             .Concat(legacyManifestFilesRelativePaths)
             .Concat(propsFilesRelativePaths)

@@ -14,13 +14,8 @@ public class FolderAnalysisTests
 {
     private static string Sha1(string text) => Convert.ToHexStringLower(SHA1.HashData(Encoding.UTF8.GetBytes(text)));
 
-    private static IContainer Host(string projectPath, SourceResolverConfiguration configuration)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterModule(new SourceResolverHostModule(projectPath, configuration));
-        builder.RegisterModule(new FolderAnalysisRegistrar());
-        return builder.Build();
-    }
+    private static IContainer Host(string projectPath, SourceResolverConfiguration configuration) =>
+        PluginHost.Build(new SourceResolverHostModule(projectPath, configuration), new FolderAnalysisRegistrar());
 
     private static string WriteZip(string path, params (string Name, byte[] Content)[] entries)
     {
