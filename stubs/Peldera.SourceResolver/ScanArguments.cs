@@ -8,6 +8,18 @@ public interface IScanArguments
     ICollection<string>? ExtractArchives { get; }
     ICollection<string>? IncludeArchiveFiles { get; }
     bool? IncludeExtensionlessArchives { get; }
+    bool ShouldResolvePartialResults { get; }
+    ProjectSettings ProjectSettings { get; }
+}
+
+public sealed class ProjectSettings
+{
+    public LanguageVersions LanguageVersions { get; init; } = new();
+}
+
+public sealed class LanguageVersions
+{
+    public string? PythonLanguageVersion { get; init; }
 }
 
 public sealed class ScanArguments : IScanArguments
@@ -16,6 +28,8 @@ public sealed class ScanArguments : IScanArguments
     public ICollection<string>? ExtractArchives { get; init; }
     public ICollection<string>? IncludeArchiveFiles { get; init; }
     public bool? IncludeExtensionlessArchives { get; init; }
+    public bool ShouldResolvePartialResults { get; init; }
+    public ProjectSettings ProjectSettings { get; init; } = new();
 }
 
 public interface IScanArgumentsProvider

@@ -6,6 +6,7 @@ using Autofac;
 using Peldera.CommandLineExecution.Abstractions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.Factories;
+using Peldera.SourceResolver.Infrastructure.FeatureFlags;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
@@ -17,7 +18,8 @@ using Peldera.SourceResolver.PackageManagersDomain.StoreScanFiles;
 namespace Peldera.SourceResolver.Infrastructure;
 
 public sealed class SourceResolverHostModule(string projectPath, SourceResolverConfiguration? configuration = null,
-    ScanArguments? scanArguments = null, string? storeFolder = null, IReadOnlyDictionary<string, string>? configurationFiles = null) : Module
+    ScanArguments? scanArguments = null, string? storeFolder = null, IReadOnlyDictionary<string, string>? configurationFiles = null,
+    FeatureFlags.FeatureFlags? featureFlags = null) : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
@@ -34,6 +36,8 @@ public sealed class SourceResolverHostModule(string projectPath, SourceResolverC
         builder.RegisterType<ExecutionTimeCollector>().As<IExecutionTimeCollector>().SingleInstance();
         builder.RegisterType<ExecutionEnvironmentCollector>().As<IExecutionEnvironmentCollector>().AsSelf().SingleInstance();
         builder.Register(c => new StoreScanFilesToFolder(c.Resolve<IFileSystem>(), storeFolder)).As<IStoreScanFiles>().SingleInstance();
+        builder.RegisterInstance(new FeatureFlagsProvider(featureFlags ?? new FeatureFlags.FeatureFlags())).As<IFeatureFlagsProvider>();
+        builder.RegisterInstance(new CancellationTokenProvider(CancellationToken.None)).As<ICancellationTokenProvider>();
         builder.RegisterInstance(new ConfigurationFileProvider(configurationFiles ?? new Dictionary<string, string>())).As<IConfigurationFileProvider>();
     }
 }
