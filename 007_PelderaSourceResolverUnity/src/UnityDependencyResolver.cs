@@ -141,7 +141,7 @@ public sealed class UnityDependencyResolver : IDependencyResolver
         {
             var packageDirectory = _fileSystem.Path.GetDirectoryName(manifestPath);
             var transitiveResolveTask = _client.ResolveTransitive(baseDirectory, manifestPath);
-            if (dependencies.TryGetValue(packageDirectory!, out var parentDependency))
+            if (dependencies.TryGetValue(_fileSystem.Path.GetFileName(packageDirectory)!, out var parentDependency))
             {
                 foreach (var (name, version) in await transitiveResolveTask)
                 {

@@ -51,6 +51,11 @@ namespace Peldera.SourceResolver.PackageManagersDomain.Models
         public ExecutionEnvironment? ExecutionEnvironment { get; init; }
     }
 
+    // The result of a package manager's service for one file, in the service's own row type.
+    public sealed class DependencyServiceResolutionResult<T>
+    {
+    }
+
     public sealed class DependencyResolutionResult(IEnumerable<ResolvedDependencyV2>? dependencies)
     {
         public IReadOnlyList<ResolvedDependencyV2> Dependencies { get; } = (dependencies ?? []).ToList();

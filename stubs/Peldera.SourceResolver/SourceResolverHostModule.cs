@@ -7,6 +7,7 @@ using Peldera.CommandLineExecution.Abstractions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.Factories;
 using Peldera.SourceResolver.Infrastructure.FeatureFlags;
+using Peldera.SourceResolver.Infrastructure.Json;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
@@ -30,6 +31,7 @@ public sealed class SourceResolverHostModule(string projectPath, SourceResolverC
         builder.RegisterInstance(arguments).As<IScanArguments>();
         builder.RegisterInstance(new ScanArgumentsProvider(arguments)).As<IScanArgumentsProvider>();
         builder.RegisterInstance(new ProjectContextProvider(new ProjectContext(projectPath))).As<IProjectContextProvider>();
+        builder.RegisterType<CustomConverter>().As<ICustomConverter>().SingleInstance();
         builder.RegisterType<CommandLineService>().As<ICommandLineService>().SingleInstance();
         builder.RegisterType<LocalCommandExecutorFactory>().As<ICommandExecutorFactory>().SingleInstance();
         builder.RegisterType<DependencyResolutionService>().As<IDependencyResolutionService>().InstancePerDependency();

@@ -1,0 +1,8 @@
+namespace Peldera.SourceResolver.Unity;
+
+/// <summary>
+/// Marks this plug-in's assembly, whose types the registrar module registers.
+/// </summary>
+public interface IAssemblyAnchor
+{
+}
