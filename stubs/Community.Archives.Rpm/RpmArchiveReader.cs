@@ -85,6 +85,7 @@ public sealed class RpmArchiveReader(Stream rpm)
     // Reads at most the entry's length from the payload.
     private sealed class EntryStream(Stream payload, long length) : Stream
     {
+        private readonly long _length = length;
         private long _remaining = length;
 
         public override int Read(byte[] buffer, int offset, int count) => Read(buffer.AsSpan(offset, count));
@@ -101,8 +102,8 @@ public sealed class RpmArchiveReader(Stream rpm)
         public override bool CanRead => true;
         public override bool CanSeek => false;
         public override bool CanWrite => false;
-        public override long Length => length;
-        public override long Position { get => length - _remaining; set => throw new NotSupportedException(); }
+        public override long Length => _length;
+        public override long Position { get => _length - _remaining; set => throw new NotSupportedException(); }
         public override void Flush() { }
         public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
         public override void SetLength(long value) => throw new NotSupportedException();
