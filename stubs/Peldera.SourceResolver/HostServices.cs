@@ -26,6 +26,7 @@ namespace Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder
     public sealed class DependencyResolutionService : IDependencyResolutionService
     {
         private readonly List<ResolvedDependencyV2> _dependencies = new();
+        private readonly HashSet<Guid> _nodeIds = new();
         private string? _packageManagerFile;
         private ResolvingModuleType? _resolvingModuleType;
         private DependencyResolverStatus? _status;
@@ -34,6 +35,7 @@ namespace Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder
         public void ResetDependencyResolution()
         {
             _dependencies.Clear();
+            _nodeIds.Clear();
             (_packageManagerFile, _resolvingModuleType, _status, _message) = (null, null, null, null);
         }
 
@@ -44,7 +46,7 @@ namespace Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder
 
         public void AddDependency(ResolvedDependencyV2 dependency)
         {
-            if (!_dependencies.Any(known => known.NodeId == dependency.NodeId))
+            if (_nodeIds.Add(dependency.NodeId))
                 _dependencies.Add(dependency);
         }
 
