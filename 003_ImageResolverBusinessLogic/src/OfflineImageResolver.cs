@@ -50,7 +50,7 @@ public class OfflineImageResolver: IOfflineImageResolver
         return result;
     }
     
-    private static string GetRegistry(ContainerStage containerRegistry)
+    internal static string GetRegistry(ContainerStage containerRegistry)
     {
         return containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AzureRegistry
                && containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AcrRegistry

@@ -41,7 +41,8 @@ public class BuiltImagesTests
             DockerfileImagesTests.ImageExtractor(replacement), FileSystem, new LayerSettings());
     }
 
-    private static string SaveImage(TestFolder folder, string tag)
+    // docker save writes the layer folders sorted by name: here the top layer's folder comes first.
+    private static string SaveImage(TestFolder folder, params string[] tags)
     {
         var baseLayer = File.ReadAllBytes(folder.WriteTar("build/l1.tar", ("etc/os-release", "ID=debian\nVERSION_ID=\"12\"\n"),
             ("var/lib/dpkg/status", "Package: base-files\nVersion: 12.4\n")));
@@ -49,8 +50,8 @@ public class BuiltImagesTests
             ("var/lib/dpkg/status", "Package: base-files\nVersion: 12.4\n\nPackage: curl\nVersion: 7.88.1-10\n")));
         var config = """{"rootfs":{"type":"layers"}}""";
         var configDigest = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(config)));
-        var manifest = $$"""[{"Config":"{{configDigest}}.json","RepoTags":["{{tag}}"],"Layers":["l1/layer.tar","l2/layer.tar"]}]""";
-        folder.WriteTar("images/app.tar", ("l1/layer.tar", baseLayer), ("l2/layer.tar", topLayer),
+        var manifest = $$"""[{"Config":"{{configDigest}}.json","RepoTags":{{JsonConvert.SerializeObject(tags)}},"Layers":["l1/layer.tar","l2/layer.tar"]}]""";
+        folder.WriteTar("images/app.tar", ("l2/layer.tar", topLayer), ("l1/layer.tar", baseLayer),
             ($"{configDigest}.json", config), ("manifest.json", manifest));
         return "sha256:" + configDigest;
     }
@@ -59,14 +60,15 @@ public class BuiltImagesTests
     public async Task J10_ThePackagesOfBuiltImagesAreResolvedThroughDocker()
     {
         using var folder = new TestFolder();
-        var imageId = SaveImage(folder, "team/app:1.0");
+        var imageId = SaveImage(folder, "team/app:1.0", "localhost:5000/team/api:3");
         var output = Path.Combine(folder.Path, "out", "result.json");
 
         var result = await BuiltImagesResolver(Path.Combine(folder.Path, "images"))
-            .GetPackagesFromBuiltImages(["team/app:1.0"], Directory.CreateDirectory(Path.Combine(folder.Path, "cache")).FullName, "scan-1", "tenant", output);
+            .GetPackagesFromBuiltImages(["team/app:1.0", "localhost:5000/team/api:3"], Directory.CreateDirectory(Path.Combine(folder.Path, "cache")).FullName, "scan-1", "tenant", output);
 
-        var stage = result.ImagePaths.Single().Stages.Single();
-        Assert.Equal((imageId, "l2", "debian:12"), (stage.ImageId, stage.LayerId, stage.Distribution));
+        Assert.Equal(2, result.ImagePaths.Count);
+        Assert.All(result.ImagePaths.Select(image => image.Stages.Single()),
+            stage => Assert.Equal((imageId, "l2", "debian:12"), (stage.ImageId, stage.LayerId, stage.Distribution)));
         Assert.Equal("", result.Layers["l1"].ParentLayerId);
         Assert.Equal("l1", result.Layers["l2"].ParentLayerId);
         Assert.Equal(new[] { "base-files@12.4", "curl@7.88.1-10" }, result.Layers["l2"].Packages.Select(p => $"{p.Name}@{p.Version}"));
@@ -83,7 +85,7 @@ public class BuiltImagesTests
 
         var error = await Assert.ThrowsAsync<ImageResolutionException>(() => BuiltImagesResolver(Path.Combine(folder.Path, "images"))
             .GetPackagesFromBuiltImages(["team/other:2"], folder.Path, "scan-2", "tenant", Path.Combine(folder.Path, "r.json")));
-        Assert.Contains("pull access denied for team/other:2", error.Message);
+        Assert.Contains("pull access denied for registry-1.docker.io/team/other:2", error.Message);
     }
 
     [Fact]

@@ -89,8 +89,8 @@ public class DockerfileImagesTests
     {
         var replacement = new BuildArgumentReplacementService(new BuildArgumentsEnvCollector(FileSystem, Logger));
 
-        var stage = ImageExtractor(replacement).GetResolvedDockerFromBuiltImage("FROM localhost/app").Stages.Single();
+        var stage = ImageExtractor(replacement).GetResolvedDockerFromBuiltImage("FROM localhost/app AS deps").Stages.Single();
 
-        Assert.Equal(("localhost", "app", "latest"), (stage.ContainerRegistryHost, stage.ImageName, stage.ImageTag));
+        Assert.Equal(("localhost", "app", "latest", "deps", null), (stage.ContainerRegistryHost, stage.ImageName, stage.ImageTag, stage.Name, stage.ImageId));
     }
 }

@@ -31,6 +31,8 @@ public class DomainTests
         folder.Write("deploy/docker-compose.prod.yaml", "services: {}");
         folder.Write("chart/templates/deployment.yaml", "kind: Deployment");
         folder.Write("chart/templates/service.yml", "kind: Service");
+        folder.Write("chart/templates/tests/test-connection.yaml", "kind: Pod");
+        folder.Write("docs/email-templates/welcome.yaml", "subject: hi");
         folder.Write("chart/values.yaml", "image: {}");
         folder.Write("chart/values-prod.yaml", "image: {}");
         folder.Write("old/templates/x.yaml", "kind: Job");
@@ -45,7 +47,7 @@ public class DomainTests
 
         var templates = extractor.ExtractHelmTemplateFilePaths(folder.Path, excludes).ToList();
         Assert.Equal(new[] { Path.Combine(folder.Path, "chart", "templates") }, templates);
-        Assert.Equal(2, helm.SearchDeploymentFilesInTemplatesFolder(templates[0]).Length);
+        Assert.Equal(3, helm.SearchDeploymentFilesInTemplatesFolder(templates[0]).Length);
         Assert.Equal(new[] { "values-prod.yaml", "values.yaml" }, helm.GetValuesYamlFileForDeploymentFile(templates[0]).Select(Path.GetFileName).Order());
     }
 

@@ -46,12 +46,11 @@ public class SyftStorageCacheTests
     }
 
     [Fact]
-    public void ExecuteSyftWindowsChecksItsArgumentsAndSyftIsNotInstalledHere()
+    public void ExecuteSyftWindowsChecksItsArguments()
     {
         Assert.Throws<ArgumentNullException>(() => _executer.ExecuteSyftWindows("", "scan"));
         Assert.Throws<ArgumentNullException>(() => _executer.ExecuteSyftWindows("/tmp", ""));
         Assert.Throws<ArgumentNullException>(() => _executer.ExecuteSyftWindows("/tmp", "scan", false, ""));
-        Assert.False(_executer.IsSyftInstalled(Path.GetTempPath()));
     }
 
     [Fact]

@@ -65,12 +65,13 @@ public class BuiltImagesResolver : IBuiltImagesResolver
         foreach (var image in resolvedDockerImages)
         {
             var stage = image.Stages.First();
+            var imageName = OfflineImageResolver.GetRegistry(stage) + stage.ImageName + ":" + stage.ImageTag;
 
-            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, "pull " + stage.ImageName + ":" + stage.ImageTag, false);
-            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, $"save --output {layersTarFidePath} {stage.ImageName}:{stage.ImageTag}", false);
+            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, "pull " + imageName, false);
+            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, $"save --output {layersTarFidePath} {imageName}", false);
 
             var imageId = _dockerCommandExecutor
-                .ExecuteDockerCommand(cacheDir, "images --no-trunc --quiet " + stage.ImageName + ":" + stage.ImageTag, true).Output;
+                .ExecuteDockerCommand(cacheDir, "images --no-trunc --quiet " + imageName, true).Output;
 
             stage.ImageId = imageId;
 

@@ -56,7 +56,7 @@ public sealed class ImageExtractor : IImageExtractor
                     .FirstOrDefault(info => info != null);
                 if (registry != null)
                 {
-                    stages.Add(new ContainerStage(registry.ContainerRegistry, registry.Host, registry.Image, tag, name));
+                    stages.Add(new ContainerStage(registry.ContainerRegistry, registry.Host, registry.Image, tag, name: name));
                 }
             }
 

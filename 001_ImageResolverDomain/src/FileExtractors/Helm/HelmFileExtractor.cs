@@ -71,7 +71,7 @@ public class HelmFileExtractor: IHelmFileExtractor
             var result = new List<string>();
 
             var directories = Directory.GetDirectories(rootDirectory, "*", SearchOption.AllDirectories)
-                .Where(dir => dir.Contains(templateFolderName)).ToList();
+                .Where(dir => Path.GetFileName(dir).Equals(templateFolderName, StringComparison.OrdinalIgnoreCase)).ToList();
 
             foreach (var directory in directories.ToList())
             {

@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Tar;
+using Newtonsoft.Json.Linq;
 
 namespace ImageResolver.BusinessLogic.FileSystem.FileSystem;
 
@@ -63,17 +64,19 @@ public sealed class FileSystem : IFileSystem
         using var tar = new TarInputStream(File.OpenRead(tarPath), Encoding.UTF8);
         while (tar.GetNextEntry() is { } entry)
         {
-            if (NormalizeTarPath(entry.Name) != wanted)
+            var name = NormalizeTarPath(entry.Name);
+            var isLink = entry.TarHeader.TypeFlag == TarHeader.LF_SYMLINK;
+            if (name != wanted && !(isLink && wanted.StartsWith(name + "/")))
             {
                 continue;
             }
 
-            if (entry.TarHeader.TypeFlag == TarHeader.LF_SYMLINK)
+            if (isLink)
             {
                 var target = entry.TarHeader.LinkName.StartsWith('/')
                     ? entry.TarHeader.LinkName
-                    : Path.Combine(Path.GetDirectoryName(wanted) ?? string.Empty, entry.TarHeader.LinkName);
-                return GetBinaryFileFromTar(tarPath, Path.GetFullPath(target, "/"));
+                    : Path.Combine(Path.GetDirectoryName(name) ?? string.Empty, entry.TarHeader.LinkName);
+                return GetBinaryFileFromTar(tarPath, Path.GetFullPath(target, "/") + wanted[name.Length..]);
             }
 
             using var content = new MemoryStream();
@@ -87,10 +90,12 @@ public sealed class FileSystem : IFileSystem
     public IEnumerable<string> ReadAndWriteToDirectory(string filePath, string outputPath)
     {
         var folders = new List<string>();
+        var hasManifest = false;
         using var archive = TarArchive.CreateInputTarArchive(File.OpenRead(filePath), Encoding.UTF8);
         archive.ProgressMessageEvent += (_, entry, _) =>
         {
             var name = NormalizeTarPath(entry.Name);
+            hasManifest |= name == "manifest.json";
             var separator = name.IndexOf('/');
             var folder = separator < 0 ? (entry.IsDirectory ? name + "/" : null) : name[..(separator + 1)];
             if (folder != null && !folders.Contains(folder))
@@ -100,7 +105,10 @@ public sealed class FileSystem : IFileSystem
         };
         Directory.CreateDirectory(outputPath);
         archive.ExtractContents(outputPath);
-        return folders;
+        return hasManifest
+            ? JArray.Parse(File.ReadAllText(Path.Combine(outputPath, "manifest.json")))[0]["Layers"]
+                .Select(layer => NormalizeTarPath((string)layer)).Select(layer => layer[..(layer.IndexOf('/') + 1)]).ToList()
+            : folders;
     }
 
     public async Task CompressFileTo7ZAsync(string inputFilePath, string outputCompressedFilePath)

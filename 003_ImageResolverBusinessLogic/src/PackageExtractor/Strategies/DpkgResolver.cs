@@ -7,9 +7,9 @@ namespace ImageResolver.BusinessLogic.PackageExtractor.Strategies;
 public sealed class DpkgResolver : AbstractResolver
 {
     protected override Regex PackageRegex =>
-        new("Package:\\s(.+)", RegexOptions.Compiled);
+        new("^Package:\\s(.+)", RegexOptions.Compiled | RegexOptions.Multiline);
     protected override Regex VersionRegex =>
-        new("Version:\\s(.+)", RegexOptions.Compiled);
+        new("^Version:\\s(.+)", RegexOptions.Compiled | RegexOptions.Multiline);
 
     protected override string StatusFile => "var/lib/dpkg/status";
     protected override string Type => "deb";
