@@ -66,7 +66,8 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             try
             {
                 var nugetFileDirectory = _fileSystem.Path.GetDirectoryName(nugetConfigRelativePath) ?? string.Empty;
-                var manifestFilesSameDirectory = manifestFilesRelativePaths.Where(s => s.StartsWith(nugetFileDirectory, StringComparison.InvariantCultureIgnoreCase));
+                var manifestFilesSameDirectory = manifestFilesRelativePaths.Where(s => nugetFileDirectory == string.Empty
+                    || s.StartsWith(nugetFileDirectory + _fileSystem.Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase));
 
                 var nugetConfigFullPath = _fileSystem.Path.Combine(baseDirectory, nugetConfigRelativePath);
                 foreach (var csprojFile in manifestFilesSameDirectory)

@@ -60,6 +60,7 @@ public sealed class UnityDependencyResolver : IDependencyResolver
 
         await ProcessManifest(baseDirectory, relativeFilePath, dependencies);
         await ProcessTransitiveDependencies(baseDirectory, unityResolveOptions, dependencies);
+        SetFileResolution(relativeFilePath, DependencyResolverStatus.Successful);
 
         return _dependencyResolutionService.EndDependencyResolution().ToArray();
     }

@@ -31,11 +31,12 @@ public class NugetPluginTests
         using var folder = new TestFolder();
         folder.Write("api/Api.csproj", Project.Replace("net10.0", "net8.0"));
         folder.Write("api/NuGet.Config", "<configuration />");
+        folder.Write("apitools/Tools.vbproj", Project);
         folder.Write("web/Web.csproj", Project);
         folder.Write("web/packages.lock.json", "{}");
         folder.Write("legacy/packages.config", "<packages />");
         folder.Write("Directory.Build.props", "<Project />");
-        var files = new[] { "api/Api.csproj", "api/NuGet.Config", "web/Web.csproj", "web/packages.lock.json", "legacy/packages.config", "Directory.Build.props" };
+        var files = new[] { "api/Api.csproj", "api/NuGet.Config", "apitools/Tools.vbproj", "web/Web.csproj", "web/packages.lock.json", "legacy/packages.config", "Directory.Build.props" };
         var store = Path.Combine(folder.Path, "stored");
         using var host = Host(folder.Path, store, new() { ["NuGet.Config"] = "/home/user/NuGet.Config" });
 
@@ -45,13 +46,14 @@ public class NugetPluginTests
         Assert.Equal((Path.Combine(folder.Path, "api/NuGet.Config"), ExecutionEnvironment.Dotnet8), (api.NugetConfigFullPath.Value, api.ExecutionEnvironment));
         var web = (NugetResolveOptions)plan.FileResolveConfigurations["web/Web.csproj"];
         Assert.Equal(("/home/user/NuGet.Config", ExecutionEnvironment.Dotnet10), (web.NugetConfigFullPath.Value, web.ExecutionEnvironment));
+        Assert.Equal("/home/user/NuGet.Config", ((NugetResolveOptions)plan.FileResolveConfigurations["apitools/Tools.vbproj"]).NugetConfigFullPath.Value);
         Assert.Equal("NugetLegacyDependencyResolver", plan.FileResolveConfigurations["legacy/packages.config"].DependencyResolver);
         Assert.True(plan.FileResolveConfigurations["Directory.Build.props"].SkipResolution);
         Assert.Equal(new[] { "api/NuGet.Config" }, plan.ConfigurationFiles);
         Assert.All(files, file => Assert.True(File.Exists(Path.Combine(store, file)), file));
 
         var environments = await host.Resolve<IEnumerable<IExecutionEnvironmentAnalyzer>>().Single().GetExecutionEnvironment(files, folder.Path);
-        Assert.Equal(new[] { ExecutionEnvironment.Dotnet8, ExecutionEnvironment.Dotnet10 }, environments);
+        Assert.Equal(new[] { ExecutionEnvironment.Dotnet8, ExecutionEnvironment.Dotnet10, ExecutionEnvironment.Dotnet10 }, environments);
     }
 
     [Fact]
@@ -74,7 +76,8 @@ public class NugetPluginTests
 
         Assert.Equal(DependencyResolverStatus.Success, result.Status);
         Assert.Equal(new[] { "net45", "net472" }, result.Dependencies.Single(d => d.Id.Name == "Newtonsoft.Json").TargetFrameworks.Order());
-        Assert.Equal(new[] { "any" }, result.Dependencies.Single(d => d.Id.Name == "xunit").TargetFrameworks);
+        var xunit = result.Dependencies.Single(d => d.Id.Name == "xunit");
+        Assert.Equal(("any", true, false), (xunit.TargetFrameworks.Single(), xunit.IsDevelopment, xunit.IsResolved));
         Assert.Equal(DependencyResolverStatus.Error, broken.Status);
         Assert.StartsWith("NugetLegacyDependencyResolver failed", broken.Message);
     }

@@ -44,6 +44,7 @@ public class PoetryPluginTests
             [tool.poetry.dependencies]
             python = "^3.11"
             Requests = "^2.31"
+            certifi = "*"
             [tool.poetry.group.dev.dependencies]
             pytest = "^8"
             """);
@@ -71,7 +72,9 @@ public class PoetryPluginTests
         Assert.Equal((true, "2.31.0"), (requests.IsDirect, requests.Id.Version));
         Assert.Equal(new[] { "certifi", "urllib3" }, requests.Children.Select(c => c.Name).Order());
         Assert.True(tree.Dependencies.Single(d => d.Id.Name == "pytest").IsDevelopment);
-        Assert.Single(tree.Dependencies, d => d.Id.Name == "certifi");
+        var certifi = Assert.Single(tree.Dependencies, d => d.Id.Name == "certifi");
+        Assert.True(certifi.IsDirect);
+        Assert.Contains(requests.Children, c => c.NodeId == certifi.NodeId);
         Assert.Equal(DependencyResolverStatus.NotAProjectFile, (await Resolve("lonely/poetry.lock", plan.FileResolveConfigurations["lonely/poetry.lock"])).Status);
         var other = await Resolve("x", new ResolveOptions(DependencyType.Direct, "PoetryDependencyResolver"));
         Assert.Equal((null, 0), (other.Status, other.Dependencies.Count));

@@ -1,5 +1,6 @@
 using Autofac;
 using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.Unity;
 
@@ -36,6 +37,7 @@ public class UnityPluginTests
         var fromFolders = (await resolver.ResolveDependencies(folder.Path, "tool/Packages/manifest.json", tool)).Single();
 
         Assert.Equal(new[] { "com.unity.ugui@1.0.0" }, locked.Dependencies.Single(d => d.Id.Name == "com.unity.textmeshpro").Children.Select(c => $"{c.Name}@{c.Version}"));
+        Assert.Equal((DependencyResolverStatus.Successful, DependencyResolverStatus.Successful), (locked.Status, fromFolders.Status));
         var core = fromFolders.Dependencies.Single(d => d.IsDirect);
         Assert.Equal(("com.company.core", "com.unity.mathematics"), (core.Id.Name, core.Children.Single().Name));
     }

@@ -44,6 +44,7 @@ public sealed class PoetryService : IPoetryService
         var lockedPackages = (Get<TomlTableArray>(Parse(lockFile), "package") ?? [])
             .ToDictionary(package => Normalize((string)package["name"]), StringComparer.OrdinalIgnoreCase);
         var nodes = new Dictionary<string, ResolvedDependencyV2>(StringComparer.OrdinalIgnoreCase);
+        var directDependencies = new List<(ResolvedDependencyV2 Dependency, TomlTable Package)>();
 
         foreach (var (name, isDevelopment) in GetDirectDependencies(Parse(options.ManifestFile)))
         {
@@ -55,7 +56,16 @@ public sealed class PoetryService : IPoetryService
 
             var dependency = new ResolvedDependencyV2(Guid.NewGuid(), (string)package["name"], (string)package["version"], true, true,
                 ResolvingModuleType.Poetry, isDevelopment);
-            dependencyResolutionService.AddDependency(dependency);
+            if (nodes.TryAdd(Normalize(name), dependency))
+            {
+                dependencyResolutionService.AddDependency(dependency);
+                directDependencies.Add((dependency, package));
+            }
+        }
+
+        // The direct nodes are known before any children, so that a direct package is also the child node of the ones that depend on it.
+        foreach (var (dependency, package) in directDependencies)
+        {
             AddChildren(dependency, package, lockedPackages, nodes, dependencyResolutionService);
         }
     }
