@@ -169,7 +169,7 @@ public class ImageResolver : IImageResolver
             if (imagePackagesDto is not null)
             {
                 imagePackagesDto = imagePackagesDto.CleanSpecialCharacters();
-                await _imagePackagesProvider.SendImagePackages(imagePackagesDto);
+                await _imagePackagesProvider.SendImagePackages(imagePackagesDto, CancellationToken.None);
             }
             
             sw.Stop();

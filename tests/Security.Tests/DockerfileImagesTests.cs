@@ -65,7 +65,7 @@ public class DockerfileImagesTests
     public void J7_BuildArgumentsComeFromDockerfileArgsAndEnvFiles()
     {
         using var folder = new TestFolder();
-        folder.Write("Dockerfile", "ARG BASE_TAG=3.18\nARG NO_DEFAULT\nFROM alpine:$BASE_TAG");
+        folder.Write("Dockerfile", "ARG BASE_TAG=3.18\nARG NO_DEFAULT\nFROM alpine:$BASE_TAG AS build\nARG BASE_TAG=3.17\nFROM alpine:$BASE_TAG");
         folder.Write("README.md", "ARG X=1");
         folder.Write(".env", "A=1\nB=\"two words\"\nA=3");
         folder.Write("sub/.env_dormevia-container-build-args", "C=4");

@@ -49,13 +49,13 @@ public class LayerTests
         var layer = folder.WriteTar("layer.tar",
             ("lib/apk/db/installed", "C:Q1\nP:musl\nV:1.2.4-r2\n\nP:busybox\nV:1.36.1-r5\n"),
             ("var/lib/dpkg/status", "Package: bash\nStatus: install ok installed\nVersion: 5.2.15-2\n\n" +
-                "Package: old-tools\nStatus: deinstall ok config-files\nVersion: 1.0-1\nConfig-Version: 1.0-1\n\nPackage: zlib1g\nVersion: 1:1.2.13\n"),
+                "Package: old-tools\nStatus: deinstall ok config-files\nVersion: 1.0-1\nConfig-Version: 1.0-1\n\nPackage: gone\nStatus: purge ok not-installed\n\nPackage: zlib1g\nVersion: 1:1.2.13\n"),
             ("var/lib/rpm", new Link("../../usr/lib/sysimage/rpm")),
             ("usr/lib/sysimage/rpm/rpmdb.sqlite", RpmData("rpmdb.sqlite")));
 
         var packages = PackageExtractor().GetPackages(layer).Select(p => p.ToString()).Order();
 
-        Assert.Equal(new[] { "bash@5.2.15-2 [deb]", "busybox@1.36.1-r5 [apk]", "hello@1.0-3 [rpm]", "musl@1.2.4-r2 [apk]", "old-tools@1.0-1 [deb]", "tiny-tools@2:2.5-1 [rpm]", "zlib1g@1:1.2.13 [deb]" }, packages);
+        Assert.Equal(new[] { "bash@5.2.15-2 [deb]", "busybox@1.36.1-r5 [apk]", "gone@ [deb]", "hello@1.0-3 [rpm]", "musl@1.2.4-r2 [apk]", "old-tools@1.0-1 [deb]", "tiny-tools@2:2.5-1 [rpm]", "zlib1g@1:1.2.13 [deb]" }, packages);
     }
 
     [Fact]

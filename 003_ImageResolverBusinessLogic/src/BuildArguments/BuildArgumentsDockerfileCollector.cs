@@ -41,6 +41,7 @@ public sealed class BuildArgumentsDockerfileCollector
             .Result
             .Select(line => _argInstructionMatcher.Match(line))
             .Where(match => match.Success)
+            .DistinctBy(match => match.Groups["key"].Value)
             .ToDictionary(
                 match => match.Groups["key"].Value,
                 match => match.Groups["value"].Value);

@@ -42,7 +42,7 @@ public static class ErrorHandler
         
         if (HandleErrorIfContains(output.Error, "unable to determine image source to select platform"))
         {
-            throw new FetchImageTimeoutException("Could not determine image source. Registry: " + registryFromError);
+            throw new ImageResolutionException("Could not determine image source. Registry: " + registryFromError);
         }
         
         if (HandleErrorIfContains(output.Error, "no such host"))

@@ -49,7 +49,9 @@ public abstract class AbstractResolver : ILayerPackageResolver
         for (var i = 0; i < packageMatches.Count; i++)
         {
             var name = packageMatches[i].Groups[1].Value.Trim();
-            var version = versionMatches[i].Groups[1].Value.Trim();
+            var end = i + 1 < packageMatches.Count ? packageMatches[i + 1].Index : statusFileContent.Length;
+            var versionMatch = versionMatches.FirstOrDefault(match => match.Index > packageMatches[i].Index && match.Index < end);
+            var version = versionMatch?.Groups[1].Value.Trim() ?? string.Empty;
             
             var apk = new SystemPackageDto(name, version, Type);
             _logger.Debug($"Found package {apk}");
