@@ -57,7 +57,7 @@ public sealed class UnityResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var fullManifestFilePath =
                     _fileSystem.Path.Combine(baseDirectory, existingManifestRelativePath);
                 var lockFileFullPath = GetLockFileFullPath(fullManifestFilePath);
-                if (!lockFileFullPath.IsNullOrEmpty())
+                if (_fileSystem.File.Exists(lockFileFullPath))
                 {
                     supportedFilesConfiguration.ConfigurationFiles.Add(_fileSystem.Path.GetRelativePath(baseDirectory,
                         lockFileFullPath!));
