@@ -32,7 +32,7 @@ public class YamlImage
                 }
                 else 
                 {
-                    yamlImage.Image = imageNameParts.Length > 1 ? imageInfo.ImageFullName : $"{imageInfo.ImageFullName}:latest";
+                    yamlImage.Image = imageInfo.ImageFullName.Split('/')[^1].Contains(':') ? imageInfo.ImageFullName : $"{imageInfo.ImageFullName}:latest";
                 }
             }
         }
