@@ -86,7 +86,10 @@ public sealed class FolderAnalyzer : IFolderAnalyzer
         _logger.StartMessage(nameof(FolderAnalyzer), nameof(CollectFilesList), null,
             new { ProjectPath = projectPath });
 
-        await _compressedFileExtractor.ExtractArchives(projectPath);
+        var extractedFolders = await _compressedFileExtractor.ExtractArchives(projectPath);
+
+        var disposableFolders = new DisposableFolders(extractedFolders, _logger, _fileSystem);
+        projectContext.AddOrUpdateContextValue("DELETE_EXTRACTED_FOLDERS", () => disposableFolders, _ => disposableFolders);
 
         var files = _fileSystem.Directory
             .GetFiles(projectPath, "*.*", SearchOption.AllDirectories)

@@ -42,7 +42,7 @@ public sealed class RpmFileExtractor(IFileSystem fileSystem) : BaseFileExtractor
                 if (!destPath.StartsWith(rootWithSep))
                     throw new InvalidOperationException($"Entry path escapes extraction root: {entry.Name}");
 
-                Directory.CreateDirectory(Path.GetDirectoryName(destPath) ?? string.Empty);
+                fileSystem.Directory.CreateDirectory(fileSystem.Path.GetDirectoryName(destPath) ?? string.Empty);
                 extractionBudget.CountExtractedFile();
                 await using var output = fileSystem.File.Create(destPath);
                 while (await entry.Content.ReadAsync(buffer) is var bytesRead and > 0)
