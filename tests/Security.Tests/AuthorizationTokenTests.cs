@@ -44,7 +44,7 @@ public class AuthorizationTokenTests
             new AwsEcrAuthorizationTokenGenerator(new AwsEcrClientWrapper(Logger), Logger));
 
     [Fact]
-    public async Task J11_ADockerHubTokenIsFetchedOnceAndReusedUntilRetry()
+    public async Task ADockerHubTokenIsFetchedOnceAndReusedUntilRetry()
     {
         var signIn = new DockerHubSignIn(HttpStatusCode.OK);
         var tokens = Tokens(signIn, "user", "secret");

@@ -57,7 +57,7 @@ public class BuiltImagesTests
     }
 
     [Fact]
-    public async Task J10_ThePackagesOfBuiltImagesAreResolvedThroughDocker()
+    public async Task ThePackagesOfBuiltImagesAreResolvedThroughDocker()
     {
         using var folder = new TestFolder();
         var imageId = SaveImage(folder, "team/app:1.0", "localhost:5000/team/api:3");

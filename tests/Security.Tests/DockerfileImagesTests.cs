@@ -32,7 +32,7 @@ public class DockerfileImagesTests
     }
 
     [Fact]
-    public void J6_TheBaseImagesOfDockerfilesAreListedWithTheirBuildArguments()
+    public void TheBaseImagesOfDockerfilesAreListedWithTheirBuildArguments()
     {
         using var folder = new TestFolder();
         folder.Write("app/Dockerfile", """
@@ -62,7 +62,7 @@ public class DockerfileImagesTests
     }
 
     [Fact]
-    public void J7_BuildArgumentsComeFromDockerfileArgsAndEnvFiles()
+    public void BuildArgumentsComeFromDockerfileArgsAndEnvFiles()
     {
         using var folder = new TestFolder();
         folder.Write("Dockerfile", "ARG BASE_TAG=3.18\nARG NO_DEFAULT\nFROM alpine:$BASE_TAG AS build\nARG BASE_TAG=3.17\nFROM alpine:$BASE_TAG");

@@ -20,7 +20,7 @@ public class DomainTests
     private static readonly IExtendedLogger Logger = new ConsoleLogger();
 
     [Fact]
-    public void J1_FilesExtractorFindsContainerFilesAndHonoursExcludes()
+    public void FilesExtractorFindsContainerFilesAndHonoursExcludes()
     {
         using var folder = new TestFolder();
         folder.Write("Dockerfile", "FROM alpine");
@@ -66,7 +66,7 @@ public class DomainTests
     [InlineData("image.name", "redis", "image.tag", "7", "redis:7")]
     [InlineData("image.fullName", "\"$redis:7\"", "x", "y", "redis:7")]
     [InlineData("image.fullName", "'busybox'", "x", "y", "busybox:latest")]
-    public void J2_YamlImageFieldsBuildTheImageReference(string key1, string value1, string key2, string value2, string expected)
+    public void YamlImageFieldsBuildTheImageReference(string key1, string value1, string key2, string value2, string expected)
     {
         var infos = ImageBuilder.BuildImageInfosFromYamlObject(new Dictionary<string, string> { [key1] = value1, [key2] = value2 }, "values.yaml", ImageOrigin.Helm);
 
@@ -109,7 +109,7 @@ public class DomainTests
     """;
 
     [Fact]
-    public void J3_SyftOutputIsReadIntoPackagesLicencesLayersAndDistribution()
+    public void SyftOutputIsReadIntoPackagesLicencesLayersAndDistribution()
     {
         var output = JsonConvert.DeserializeObject<SyftOutput>(SyftJson)!;
         var distribution = SyftExtractor.ExtractDistro(output.Distro);
@@ -141,7 +141,7 @@ public class DomainTests
     }
 
     [Fact]
-    public void J4_PackageNamesAreEnrichedByTheirMapper()
+    public void PackageNamesAreEnrichedByTheirMapper()
     {
         var enricher = new PackageInfoEnricher(new IPackageInfoMapper[] { new MavenPackageNameExtractor(), new IosPackageNameExtractor(), new GoLangPackageNameExtractor(), new PythonNameExtractor() }, Logger);
         var distro = new SyftDistro { Id = "alpine" };
@@ -171,7 +171,7 @@ public class DomainTests
     }
 
     [Fact]
-    public void J5_StoredResolutionResultIsReadInObjectAndArrayForm()
+    public void StoredResolutionResultIsReadInObjectAndArrayForm()
     {
         var json = """{"imagePaths":[{"Path":"Dockerfile","Stages":[{"ContainerRegistry":1,"ImageName":"library/alpine","ImageTag":"3","LayerId":"l2"}]}],"layers":{"l2":{"ParentLayerId":"l1","Packages":[{"Name":"musl","Version":"1","Type":"apk"}]}}}""";
 

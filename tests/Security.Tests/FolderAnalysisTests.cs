@@ -36,7 +36,7 @@ public class FolderAnalysisTests
     }
 
     [Fact]
-    public async Task J15_FolderAnalysisExtractsArchivesAndFingerprintsEveryFile()
+    public async Task FolderAnalysisExtractsArchivesAndFingerprintsEveryFile()
     {
         using var folder = new TestFolder();
         WriteZip(Path.Combine(folder.Path, "lib.zip"), ("a.txt", "alpha"u8.ToArray()), ("nested/b.txt", "beta"u8.ToArray()));

@@ -25,7 +25,7 @@ public class LayerTests
             new RpmDatabaseParser(Logger, new BerkeleyDatabaseParser(), FileSystem, new SqLiteDatabaseParser(Logger))], Logger);
 
     [Fact]
-    public void J8_TheDistributionOfALayerIsReadFromOsReleaseOrLsbRelease()
+    public void TheDistributionOfALayerIsReadFromOsReleaseOrLsbRelease()
     {
         using var folder = new TestFolder();
         var debian = folder.WriteTar("debian.tar", ("./etc/os-release", new Link("../usr/lib/os-release")),
@@ -43,7 +43,7 @@ public class LayerTests
     }
 
     [Fact]
-    public void J9_TheOsPackagesOfALayerAreListed()
+    public void TheOsPackagesOfALayerAreListed()
     {
         using var folder = new TestFolder();
         var layer = folder.WriteTar("layer.tar",

@@ -26,7 +26,7 @@ public class NugetPluginTests
         (await host.ResolveNamed<IDependencyResolver>(resolver).ResolveDependencies(path, file, options)).Single();
 
     [Fact]
-    public async Task J16_NugetManifestsArePlannedAndTheirEnvironmentsFound()
+    public async Task NugetManifestsArePlannedAndTheirEnvironmentsFound()
     {
         using var folder = new TestFolder();
         folder.Write("api/Api.csproj", Project.Replace("net10.0", "net8.0"));
@@ -104,7 +104,7 @@ public class NugetPluginTests
     }
 
     [Fact]
-    public async Task J19_TheDotnetVersionOfAnEnvironmentIsReported()
+    public async Task TheDotnetVersionOfAnEnvironmentIsReported()
     {
         using var host = Host(Path.GetTempPath());
 

@@ -35,7 +35,7 @@ public class PoetryPluginTests
         """;
 
     [Fact]
-    public async Task J17_PoetryManifestsArePlannedAndResolvedFromTheLock()
+    public async Task PoetryManifestsArePlannedAndResolvedFromTheLock()
     {
         using var folder = new TestFolder();
         folder.Write("app/pyproject.toml", """
@@ -84,7 +84,7 @@ public class PoetryPluginTests
     }
 
     [Fact]
-    public async Task J19_ThePoetryVersionIsReported()
+    public async Task ThePoetryVersionIsReported()
     {
         using var host = PluginHost.Build(new SourceResolverHostModule(Path.GetTempPath()), new PoetryRegistrarModule());
 

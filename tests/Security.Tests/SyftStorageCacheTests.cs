@@ -15,7 +15,7 @@ public class SyftStorageCacheTests
     private readonly SyftCommandExecuter _executer = new(Logger, new CommandLineService());
 
     [Fact]
-    public void J12_ExecuteSyftReturnsTheOutputOfACommandThatSucceeds()
+    public void ExecuteSyftReturnsTheOutputOfACommandThatSucceeds()
     {
         var output = _executer.ExecuteSyft(Path.GetTempPath(), "-c \"echo packages; echo warning >&2\"", true);
 
@@ -54,7 +54,7 @@ public class SyftStorageCacheTests
     }
 
     [Fact]
-    public async Task J13_UploadToS3StoresAnExistingFileUnderItsKey()
+    public async Task UploadToS3StoresAnExistingFileUnderItsKey()
     {
         using var folder = new TestFolder();
         var file = folder.Write("result.json", "{}");
@@ -68,7 +68,7 @@ public class SyftStorageCacheTests
     }
 
     [Fact]
-    public async Task J14_DecoratorPassesCallsToTheCacheAndAnswersDefaultWithoutOne()
+    public async Task DecoratorPassesCallsToTheCacheAndAnswersDefaultWithoutOne()
     {
         var cache = new DistributedCacheProviderDecorator(new InMemoryDistributedCacheProvider());
 

@@ -9,7 +9,7 @@ namespace Security.Tests;
 public class UnityPluginTests
 {
     [Fact]
-    public async Task J18_UnityManifestsArePlannedAndResolvedFromTheLockOrThePackageFolders()
+    public async Task UnityManifestsArePlannedAndResolvedFromTheLockOrThePackageFolders()
     {
         using var folder = new TestFolder();
         folder.Write("game/Packages/manifest.json", """{"dependencies": {"com.unity.textmeshpro": "3.0.6", "com.unity.ugui": "1.0.0"}}""");
