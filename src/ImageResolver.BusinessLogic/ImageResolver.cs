@@ -205,11 +205,11 @@ public class ImageResolver : IImageResolver
         }
     }
 
-    private static string GetRegistry(ContainerStage containerRegistry)
+    private static string GetRegistry(ContainerStage containerStage)
     {
-        return containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AzureRegistry
-            && containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AcrRegistry
-            ? containerRegistry.ContainerRegistryHost + "/"
+        return containerStage.ContainerRegistry != Domain.Registry.ContainerRegistry.AzureRegistry
+            && containerStage.ContainerRegistry != Domain.Registry.ContainerRegistry.AcrRegistry
+            ? containerStage.ContainerRegistryHost + "/"
             : "";
     }
 

@@ -25,13 +25,13 @@ public class OfflineImageResolver: IOfflineImageResolver
         }
         var resolvedDockerImages = _imageExtractorStep.ExtractImages(baseDirectory, dockerFiles, settingsFiles);
         var result = new List<ImagePath>();
-        foreach (var layer in resolvedDockerImages)
+        foreach (var resolvedDockerImage in resolvedDockerImages)
         {
-            result.AddRange(layer.Stages.Select( containerStage =>
+            result.AddRange(resolvedDockerImage.Stages.Select( containerStage =>
             {
                 return new ImagePath()
                 {
-                    Path = layer.Path,
+                    Path = resolvedDockerImage.Path,
                     Image = GetRegistry(containerStage) + containerStage.ImageName + ":" + containerStage.ImageTag,
                     ImageOrigin = ImageOrigin.Dockerfile
                 };
@@ -50,11 +50,11 @@ public class OfflineImageResolver: IOfflineImageResolver
         return result;
     }
     
-    internal static string GetRegistry(ContainerStage containerRegistry)
+    internal static string GetRegistry(ContainerStage containerStage)
     {
-        return containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AzureRegistry
-               && containerRegistry.ContainerRegistry != Domain.Registry.ContainerRegistry.AcrRegistry
-            ? containerRegistry.ContainerRegistryHost + "/"
+        return containerStage.ContainerRegistry != Domain.Registry.ContainerRegistry.AzureRegistry
+               && containerStage.ContainerRegistry != Domain.Registry.ContainerRegistry.AcrRegistry
+            ? containerStage.ContainerRegistryHost + "/"
             : "";
     }
 }

@@ -14,13 +14,7 @@ public sealed class ContainerResolutionResult
     [JsonConstructor]
     public ContainerResolutionResult(IEnumerable<ResolvedDockerImage> images = null, IDictionary<string, ContainerLayer> layers = null)
     {
-        var imagesList = images?.ToList();
-        if (imagesList == null)
-        {
-            imagesList = new List<ResolvedDockerImage>();
-        }
-
-        ImagePaths = imagesList;
+        ImagePaths = images?.ToList() ?? new List<ResolvedDockerImage>();
         Layers = layers ?? new Dictionary<string, ContainerLayer>();
     }
 }

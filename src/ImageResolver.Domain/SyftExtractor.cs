@@ -78,8 +78,7 @@ public static class SyftExtractor
 
     private static long GetSize(SourceMetadata syftOutput, string layerId)
     {
-        var size = syftOutput.Layers.FirstOrDefault(l => RemoveSha256(l.Digest) == layerId)?.Size ?? 0L;
-        return size;
+        return syftOutput.Layers.FirstOrDefault(l => RemoveSha256(l.Digest) == layerId)?.Size ?? 0L;
     }
 
     private static Syft.SyftConfig.ImageConfig DecodeBase64ToJson(string base64String)

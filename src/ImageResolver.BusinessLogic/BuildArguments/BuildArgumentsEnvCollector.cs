@@ -42,14 +42,11 @@ public sealed class BuildArgumentsEnvCollector
         try
         {
             return _fileSystem.ReadFileAsync(Path.Combine(basePath, relativePath)).ContinueWith((fileContent) =>
-            {
-                var dictionary = Env
+                Env
                     .LoadContents(fileContent.Result,
                         new LoadOptions(false, true, true))
                     .GroupBy(entryKey => entryKey.Key)
-                    .ToDictionary(entry => entry.Key, entry => entry.Last().Value);
-                return dictionary;
-            }).Result;
+                    .ToDictionary(entry => entry.Key, entry => entry.Last().Value)).Result;
         }
         catch (Exception e)
         {

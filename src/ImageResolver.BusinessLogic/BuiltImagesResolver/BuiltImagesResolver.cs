@@ -60,7 +60,7 @@ public class BuiltImagesResolver : IBuiltImagesResolver
         
         
         var layersFilePath = cacheDir + "/" + layersTarFileName;
-        var layersTarFidePath = layersFilePath + ".tar";
+        var layersTarFilePath = layersFilePath + ".tar";
 
         foreach (var image in resolvedDockerImages)
         {
@@ -68,14 +68,14 @@ public class BuiltImagesResolver : IBuiltImagesResolver
             var imageName = OfflineImageResolver.GetRegistry(stage) + stage.ImageName + ":" + stage.ImageTag;
 
             _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, "pull " + imageName, false);
-            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, $"save --output {layersTarFidePath} {imageName}", false);
+            _dockerCommandExecutor.ExecuteDockerCommand(cacheDir, $"save --output {layersTarFilePath} {imageName}", false);
 
             var imageId = _dockerCommandExecutor
                 .ExecuteDockerCommand(cacheDir, "images --no-trunc --quiet " + imageName, true).Output;
 
             stage.ImageId = imageId;
 
-            var layers = _fileSystem.ReadAndWriteToDirectory(layersTarFidePath ?? "", layersFilePath ?? "");
+            var layers = _fileSystem.ReadAndWriteToDirectory(layersTarFilePath ?? "", layersFilePath ?? "");
             var layerIds = layers.Select(layer => layer[..^1])
                 .ToList();
 

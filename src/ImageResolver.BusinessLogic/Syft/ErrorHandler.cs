@@ -15,52 +15,52 @@ public static class ErrorHandler
 
         var registryFromError = ExtractRegistryFromError(output.Error);
 
-        if (HandleErrorIfContains(output.Error, "TOOMANYREQUESTS"))
+        if (ErrorContains(output.Error, "TOOMANYREQUESTS"))
         {
             throw new DockerHubRateLimitException("Reached Dockerhub rate limit");
         }
         
-        if (HandleErrorIfContains(output.Error, "manifest_unknown"))
+        if (ErrorContains(output.Error, "manifest_unknown"))
         {
             throw new ManifestUnknownException("manifest is Unknown. Registry: " + registryFromError);
         }
 
-        if (HandleErrorIfContains(output.Error, "Authentication is required"))
+        if (ErrorContains(output.Error, "Authentication is required"))
         {
             throw new FetchPrivateImageException("Failed to fetch image from private registry. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "Unauthorized"))
+        if (ErrorContains(output.Error, "Unauthorized"))
         {
             throw new UnauthorizedFetchImageException("User is not authorized to fetch image from private registry. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "timeout"))
+        if (ErrorContains(output.Error, "timeout"))
         {
             throw new FetchImageTimeoutException("Reached timeout when trying to fetch image. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "unable to determine image source to select platform"))
+        if (ErrorContains(output.Error, "unable to determine image source to select platform"))
         {
             throw new ImageResolutionException("Could not determine image source. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "no such host"))
+        if (ErrorContains(output.Error, "no such host"))
         {
             throw new ImageRegistryHostNotFoundException("Could not resolve image registry host. Registry: " + registryFromError);
         }
 
-        if (HandleErrorIfContains(output.Error, "is not allowed access"))
+        if (ErrorContains(output.Error, "is not allowed access"))
         {
             throw new ClientIsNotAllowedAccessException("client is not allowed access to resource. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "No such file or directory"))
+        if (ErrorContains(output.Error, "No such file or directory"))
         {
             throw new FileNotFoundException("client is not allowed access to resource. Registry: " + registryFromError);
         }
         
-        if (HandleErrorIfContains(output.Error, "404 Not Found"))
+        if (ErrorContains(output.Error, "404 Not Found"))
         {
             throw new UnexpectedStatusCode("Unexpected 404 status from registry. Registry: " + registryFromError);
         }
@@ -68,7 +68,7 @@ public static class ErrorHandler
         throw new ImageResolutionException($"Failed running Syft {args}. Output: {output.Output}, Error Output: {output.Error}");
     }
 
-    private static bool HandleErrorIfContains(string error, string matchErrorString)
+    private static bool ErrorContains(string error, string matchErrorString)
     {
         return error.Contains(matchErrorString, StringComparison.InvariantCultureIgnoreCase);
     }

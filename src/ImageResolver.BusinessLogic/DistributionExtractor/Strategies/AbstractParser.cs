@@ -27,15 +27,15 @@ public abstract class AbstractParser : IDistributionFileParser
 
     public DistributionDto ParseDistribution(string layerPath)
     {
-        var lsbReleaseContent = _fileSystem.GetFileFromTar(layerPath, TargetFile);
+        var releaseFileContent = _fileSystem.GetFileFromTar(layerPath, TargetFile);
 
-        if (string.IsNullOrEmpty(lsbReleaseContent))
+        if (string.IsNullOrEmpty(releaseFileContent))
         {
             throw new FileNotFoundException($"Could not find {TargetFile} in {layerPath}");
         }
 
-        var distributionMatch = DistributionRegex.Match(lsbReleaseContent);
-        var versionMatch = VersionRegex.Match(lsbReleaseContent);
+        var distributionMatch = DistributionRegex.Match(releaseFileContent);
+        var versionMatch = VersionRegex.Match(releaseFileContent);
 
         if (!distributionMatch.Success || !versionMatch.Success)
         {

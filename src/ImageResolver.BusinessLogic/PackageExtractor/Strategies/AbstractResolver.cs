@@ -53,10 +53,10 @@ public abstract class AbstractResolver : ILayerPackageResolver
             var versionMatch = versionMatches.FirstOrDefault(match => match.Index > packageMatches[i].Index && match.Index < end);
             var version = versionMatch?.Groups[1].Value.Trim() ?? string.Empty;
             
-            var apk = new SystemPackageDto(name, version, Type);
-            _logger.Debug($"Found package {apk}");
+            var package = new SystemPackageDto(name, version, Type);
+            _logger.Debug($"Found package {package}");
             
-            result.Add(apk);
+            result.Add(package);
         }
 
         return result;
@@ -64,7 +64,6 @@ public abstract class AbstractResolver : ILayerPackageResolver
 
     private string GetStatusFileContent(string layerPath)
     {
-        var statusFileContent = _fileSystem.GetFileFromTar(layerPath, StatusFile);
-        return statusFileContent;
+        return _fileSystem.GetFileFromTar(layerPath, StatusFile);
     }
 }

@@ -8,7 +8,7 @@ namespace ImageResolver.Domain.FileExtractors.FilesExtractor;
 
 public class FilesExtractor: IFilesExtractor
 {
-    private readonly IHelmFileExtractor _helFileExtractor;
+    private readonly IHelmFileExtractor _helmFileExtractor;
     private readonly IDockerComposeFileExtractor _dockerComposeFileExtractor;
     private readonly IDockerFileExtractor _dockerFileExtractor;
 
@@ -17,10 +17,10 @@ public class FilesExtractor: IFilesExtractor
     private const string ScaDockerfilesEnvFiles =  ".env_dormevia-container-build-args";
     private const string TemplatesFolderName =  "templates";
 
-    public FilesExtractor(IHelmFileExtractor helFileExtractor, IDockerComposeFileExtractor dockerComposeFileExtractor,
+    public FilesExtractor(IHelmFileExtractor helmFileExtractor, IDockerComposeFileExtractor dockerComposeFileExtractor,
         IDockerFileExtractor dockerFileExtractor)
     {
-        _helFileExtractor = helFileExtractor;
+        _helmFileExtractor = helmFileExtractor;
         _dockerComposeFileExtractor = dockerComposeFileExtractor;
         _dockerFileExtractor = dockerFileExtractor;
     }
@@ -42,6 +42,6 @@ public class FilesExtractor: IFilesExtractor
 
     public IEnumerable<string> ExtractHelmTemplateFilePaths(string projectPath,List<Regex> patterns=null)
     {
-        return _helFileExtractor.FindTemplateDirectories(projectPath,TemplatesFolderName,patterns);
+        return _helmFileExtractor.FindTemplateDirectories(projectPath,TemplatesFolderName,patterns);
     }
 }

@@ -2,5 +2,5 @@ namespace ImageResolver.BusinessLogic.PackageExtractor.Strategies.Rpm.RpmPackage
 
 public class Consts
 {
-    public const int EntryInfroSize = 16;
+    public const int EntryInfoSize = 16;
 }

@@ -17,7 +17,7 @@ public static class RpmPackageParser
 
         var indexLength = blob.ReadInt32Be(0);
         var dataLength = blob.ReadInt32Be(4);
-        var dataStart = HeaderPreambleSize + (long)indexLength * Consts.EntryInfroSize;
+        var dataStart = HeaderPreambleSize + (long)indexLength * Consts.EntryInfoSize;
         if (indexLength <= 0 || dataLength < 0 || dataStart + dataLength > blob.Length)
         {
             throw new RpmParserException($"Invalid rpm header: {indexLength} entries and {dataLength} data bytes in {blob.Length} bytes");
@@ -44,7 +44,7 @@ public static class RpmPackageParser
     {
         for (var i = 0; i < indexLength; i++)
         {
-            var position = HeaderPreambleSize + i * Consts.EntryInfroSize;
+            var position = HeaderPreambleSize + i * Consts.EntryInfoSize;
             var info = new EntryInfo
             {
                 Tag = blob.ReadInt32Be(position),
