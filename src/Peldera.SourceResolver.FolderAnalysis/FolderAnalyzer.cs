@@ -116,10 +116,8 @@ public sealed class FolderAnalyzer : IFolderAnalyzer
 
             var fileSize = _fileSystem.FileInfo.New(fullFilePath).Length;
 
-            FileMetadata fileMetadata;
-
             var fingerprints = await _fingerprintService.CollectFingerprintsAsync(fullFilePath);
-            fileMetadata = new FileMetadata(relativeFilePath, fileSize, fingerprints, _fingerprintService.IsFingerprint(fullFilePath));
+            var fileMetadata = new FileMetadata(relativeFilePath, fileSize, fingerprints, _fingerprintService.IsFingerprint(fullFilePath));
 
             blockingSegmentedList.Add(fileMetadata);
         }

@@ -18,11 +18,7 @@ internal sealed class NugetExecutionEnvironmentAnalyzer : IExecutionEnvironmentA
     public async Task<IEnumerable<ExecutionEnvironment>> GetExecutionEnvironment(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
         return await Task.WhenAll(GetManifests(relativeFilePaths)
-            .Select(async relativePath =>
-            {
-                var executionEnvironment = await _dotnetFrameworkProvider.GetDotnetEnvironment(baseDirectory, relativePath);
-                return executionEnvironment;
-            }));
+            .Select(relativePath => _dotnetFrameworkProvider.GetDotnetEnvironment(baseDirectory, relativePath)));
     }
 
     private static IEnumerable<string> GetManifests(IEnumerable<string> relativeFilePaths)

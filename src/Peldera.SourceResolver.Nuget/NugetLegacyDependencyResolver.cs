@@ -64,7 +64,7 @@ namespace Peldera.SourceResolver.Nuget;
                         false,
                         null,
                         null,
-                        new HashSet<string> { _targetFrameworkProvider.UniformedLegacyTargetFramework(p.TargetFramework).ToString() })
+                        new HashSet<string> { _targetFrameworkProvider.UniformedLegacyTargetFramework(p.TargetFramework) })
                     ).ToList());
                 foreach (var resolvedDependency in resolvedDependencies)
                 {

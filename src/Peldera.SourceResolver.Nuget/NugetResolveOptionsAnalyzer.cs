@@ -84,7 +84,7 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             }
         }
         
-        foreach (var nugetConfigRelativePath in manifestFilesRelativePaths.ToArray())
+        foreach (var manifestFileRelativePath in manifestFilesRelativePaths.ToArray())
         {
             try
             {
@@ -92,13 +92,13 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                     Maybe<string>.None :
                     Maybe<string>.Set(userConfigurationFileFullPath);
 
-                var executionEnvironment = await _dotnetFrameworkProvider.GetDotnetEnvironment(baseDirectory, nugetConfigRelativePath);
-                dependencyResolutionConfiguration.FileResolveConfigurations.TryAdd(nugetConfigRelativePath,
+                var executionEnvironment = await _dotnetFrameworkProvider.GetDotnetEnvironment(baseDirectory, manifestFileRelativePath);
+                dependencyResolutionConfiguration.FileResolveConfigurations.TryAdd(manifestFileRelativePath,
                     new NugetResolveOptions(nugetConfigFullPath, executionEnvironment));
             }
             catch (Exception e)
             {
-                LogException(nugetConfigRelativePath, e);
+                LogException(manifestFileRelativePath, e);
             }
         }
 

@@ -65,17 +65,16 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
                 _dependencyResolutionService,
                 executionEnvironment!);
 
-            var dependencyResolutionResult = GetDependencyResolutionResult(DependencyResolverStatus.Completed, relativeFilePath);
-            return dependencyResolutionResult.ToArray();
+            return GetDependencyResolutionResult(DependencyResolverStatus.Completed, relativeFilePath).ToArray();
         }
-        catch (PackageManagerException pxs)
+        catch (PackageManagerException packageManagerException)
         {
-            pxs.Log(_logger);
+            packageManagerException.Log(_logger);
 
             return GetDependencyResolutionResult(
-                pxs.Status,
+                packageManagerException.Status,
                 relativeFilePath,
-                pxs.Message).ToArray();
+                packageManagerException.Message).ToArray();
         }
         catch (Exception exception)
         {
@@ -94,8 +93,6 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
         _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
         _dependencyResolutionService.SetMessage(message ?? string.Empty);
 
-        var dependencyResolutionResult = _dependencyResolutionService.EndDependencyResolution();
-
-        return dependencyResolutionResult;
+        return _dependencyResolutionService.EndDependencyResolution();
     }
 }

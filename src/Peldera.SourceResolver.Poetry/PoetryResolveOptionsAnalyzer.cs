@@ -80,10 +80,10 @@ public sealed class PoetryResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var resolveOptions = new PoetryResolveOptions(manifestFileFullPath, executionEnvironment, lockFileFullPath, fileShouldNotBeResolved);
                 dependencyResolutionConfiguration.FileResolveConfigurations.Add(manifestFileRelativePath, resolveOptions);
 
-                var configurationFileFullPath = GetConfigurationFileRelativePath(baseDirectory, manifestFileFullPath);
-                if (!string.IsNullOrEmpty(configurationFileFullPath) && !dependencyResolutionConfiguration.ConfigurationFiles.Contains(configurationFileFullPath))
+                var configurationFileRelativePath = GetConfigurationFileRelativePath(baseDirectory, manifestFileFullPath);
+                if (!string.IsNullOrEmpty(configurationFileRelativePath) && !dependencyResolutionConfiguration.ConfigurationFiles.Contains(configurationFileRelativePath))
                 {
-                    dependencyResolutionConfiguration.ConfigurationFiles.Add(configurationFileFullPath);
+                    dependencyResolutionConfiguration.ConfigurationFiles.Add(configurationFileRelativePath);
                 }
             }
             catch (Exception exception)
@@ -92,8 +92,8 @@ public sealed class PoetryResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             }
         }
 
-        var filesToCompute = manifestFilesRelativePaths.Concat(dependencyResolutionConfiguration.ConfigurationFiles);
-        await _storeScanFiles.Store(baseDirectory, _scanArguments, filesToCompute);
+        var filesToStore = manifestFilesRelativePaths.Concat(dependencyResolutionConfiguration.ConfigurationFiles);
+        await _storeScanFiles.Store(baseDirectory, _scanArguments, filesToStore);
 
         return dependencyResolutionConfiguration;
     }

@@ -63,8 +63,8 @@ public sealed class UnityResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                         lockFileFullPath!));
                 }
 
-                var isLockFile = _fileSystem.File.Exists(lockFileFullPath);
-                var transitiveRelativeFilePaths = isLockFile
+                var hasLockFile = _fileSystem.File.Exists(lockFileFullPath);
+                var transitiveRelativeFilePaths = hasLockFile
                     ? new List<string>()
                     : GetPackageManifestTransitiveDependenciesFilesRelativePaths(relativeFilePaths,
                         existingManifestRelativePath);
@@ -72,7 +72,7 @@ public sealed class UnityResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 supportedFilesConfiguration.ConfigurationFiles.AddRange(transitiveRelativeFilePaths);
 
                 var unityResolveOptions =
-                    new UnityResolveOptions(fullManifestFilePath, lockFileFullPath, isLockFile,
+                    new UnityResolveOptions(fullManifestFilePath, lockFileFullPath, hasLockFile,
                         transitiveRelativeFilePaths);
                 supportedFilesConfiguration.FileResolveConfigurations.Add(existingManifestRelativePath,
                     unityResolveOptions);
@@ -83,7 +83,7 @@ public sealed class UnityResolveOptionsAnalyzer : IResolveOptionsAnalyzer
             }
         }
 
-        var scanArgumentFiles = (existingManifestFilesRelativePaths)
+        var scanArgumentFiles = existingManifestFilesRelativePaths
             .Concat(supportedFilesConfiguration.ConfigurationFiles);
         await _storeScanFiles.Store(baseDirectory, _scanArguments, scanArgumentFiles);
 

@@ -94,14 +94,14 @@ public sealed class CompressedFileExtractorService : ICompressedFileExtractor
                     pathsExtractedArchives.Add(extractedFolderPath);
                     _logger.Debug($"Scheduling folder removal for {extractedFolderPath}");
                 }
-                var parser = await _fileExtractorFactory.GetExtractor(archive);
-                if (parser is null)
+                var extractor = await _fileExtractorFactory.GetExtractor(archive);
+                if (extractor is null)
                 {
                     _logger.Warning($"{archive} extraction is not supported");
                     continue;
                 }
 
-                await parser.Extract(archive, extractedFolderPath, budget, null);
+                await extractor.Extract(archive, extractedFolderPath, budget, null);
 
                 var extractedPathsFromArchive = await ExtractArchivesRecursively(
                     extractedFolderPath, depth - 1, archivesExtensions, configurableExtensions, includeExtensionlessArchives, budget);

@@ -46,10 +46,10 @@ public sealed class FingerprintService : IFingerprintService
             if (fingerprintCollector.ShouldCollectFingerprints(fullPath))
             {
                 _logger.Debug($"Collecting fingerprints of type {fingerprintCollector.FingerprintType}", new { FullPath = fullPath, CollectorType = fingerprintCollector.FingerprintType });
-                var file = await fingerprintCollector.CollectFileFingerprintAsync(fullPath);
-                if (file is not null)
+                var fingerprint = await fingerprintCollector.CollectFileFingerprintAsync(fullPath);
+                if (fingerprint is not null)
                 {
-                    fingerprints.Add(file);
+                    fingerprints.Add(fingerprint);
                 }
             }
         }

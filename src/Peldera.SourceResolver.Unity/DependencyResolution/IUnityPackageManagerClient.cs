@@ -9,5 +9,5 @@ public interface IUnityPackageManagerClient
         string relativeFilePath);
 
     Task<IDictionary<string, string>> Resolve(string baseDirectory, string relativeFilePath);
-    Task<IDictionary<string, string>> ResolveTransitive(string baseDirectory, string packagesDirectory);
+    Task<IDictionary<string, string>> ResolveTransitive(string baseDirectory, string relativeFileName);
 }
