@@ -12,9 +12,8 @@ public class PythonNameExtractor : PackageNameExtractor
         if (syftPackage.Name != "django")
             return syftPackage.Name;
 
-        var  myTextInfo = System.Globalization.CultureInfo.CurrentCulture.TextInfo;
         // Overwrites the artifact's Name, so later readers also see "Django".
-        syftPackage.Name = myTextInfo.ToTitleCase(syftPackage.Name);
+        syftPackage.Name = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(syftPackage.Name);
         return syftPackage.Name;
 
     }
